@@ -7,11 +7,6 @@ namespace WizardsClimberDecrypt
 {
     static class Extensions
     {
-        /// <summary>
-        /// Strings are stored as Shift-JIS, as in TextConverter3.
-        /// </summary>
-        static Encoding shiftJis = Encoding.GetEncoding("shift-jis");
-
         public static Dictionary<string, int> Inverse(Dictionary<int, string> map)
         {
             Dictionary<string, int> inverse = new Dictionary<string, int>();
@@ -28,7 +23,7 @@ namespace WizardsClimberDecrypt
         /// </summary>
         public static string ReadString(BinaryReader br, int length)
         {
-            return shiftJis.GetString(br.ReadBytes(length));
+            return Encoding.GetEncoding("shift-jis").GetString(br.ReadBytes(length));
         }
 
         public static int ReadInt32BigEndian(this BinaryReader br)
