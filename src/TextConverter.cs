@@ -274,7 +274,7 @@ namespace WizardsClimberDecrypt
 
             bool inMid = false;
             bool inRightSide = false;
-            int merged = 0;
+            int forcedCountdown = 0;
 
             while (ms.Position < ms.Length)
             {
@@ -288,18 +288,18 @@ namespace WizardsClimberDecrypt
                     inMid = false;
                     inRightSide = false;
                 }
-                // merged counts down before each byte is read. After @SET sets it to 3, the next 2
-                // bytes are forced to be operands. After @IF/@ELSEIF/@WHILE sets it to 4, the next
-                // 3 bytes are forced. Bytes consumed inside an operand do not count.
-                if (merged > 0)
+                // forcedCountdown counts down before each byte is read. After @SET sets it to 3, the
+                // next 2 bytes are forced to be operands. After @IF/@ELSEIF/@WHILE sets it to 4, the
+                // next 3 bytes are forced. Bytes consumed inside an operand do not count.
+                if (forcedCountdown > 0)
                 {
-                    merged--;
+                    forcedCountdown--;
                 }
                 byte code = br.ReadByte();
 
-                // While merged is active, a byte that is not a tag is still printed here as raw
-                // bytes, even if it matches an instruction code.
-                if (specials.Contains(code) || merged > 0)
+                // While forcedCountdown is active, a byte that is not a tag is still printed here as
+                // raw bytes, even if it matches an instruction code.
+                if (specials.Contains(code) || forcedCountdown > 0)
                 {
                     if (inRightSide)
                         sb.Append(" ");
@@ -356,7 +356,7 @@ namespace WizardsClimberDecrypt
 
                     inRightSide = true;
                 }
-                else if (instructions.ContainsKey(code) && merged == 0)
+                else if (instructions.ContainsKey(code) && forcedCountdown == 0)
                 {
                     // Each instruction after the first starts a new line. A label resets this so
                     // the label sits on its own line.
@@ -380,11 +380,11 @@ namespace WizardsClimberDecrypt
 
                     if (ins == "@SET")
                     {
-                        merged = 3;
+                        forcedCountdown = 3;
                     }
                     else if (ins == "@IF" || ins == "@ELSEIF" || ins == "@WHILE")
                     {
-                        merged = 4;
+                        forcedCountdown = 4;
                     }
                 }
                 else
