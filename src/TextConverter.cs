@@ -143,14 +143,14 @@ namespace WizardsClimberDecrypt
                     int val = -1;
                     var type = TokenType.Label;
 
-                    string text2 = text.Substring(1);
-                    if (text2 != "" && text2.EndsWith(":"))
+                    string name = text.Substring(1);
+                    if (name != "" && name.EndsWith(":"))
                     {
                         type = TokenType.LabelReference;
-                        text2 = text2.Substring(0, text2.Length - 1);
+                        name = name.Substring(0, name.Length - 1);
                     }
 
-                    return new Token { StringValue = text2, IntValue = val, TokenType = type };
+                    return new Token { StringValue = name, IntValue = val, TokenType = type };
                 }
 
                 // Goes through IntUtil, so "0x1F", "-5" and "1Fh"-style hex are accepted. Hex
@@ -238,9 +238,9 @@ namespace WizardsClimberDecrypt
                             case 's': break;
                             case 't': c = '\t'; break;
                             case 'x':
-                                int elem1 = tr.Read();
-                                int elem2 = tr.Read();
-                                IntUtil.TryParse("0x" + (char)elem1 + (char)elem2, out c);
+                                int digit1 = tr.Read();
+                                int digit2 = tr.Read();
+                                IntUtil.TryParse("0x" + (char)digit1 + (char)digit2, out c);
                                 break;
                         }
                     }
@@ -420,13 +420,13 @@ namespace WizardsClimberDecrypt
 
             while (true)
             {
-                Token val = tr.ReadToken();
-                if (val == null)
+                Token token = tr.ReadToken();
+                if (token == null)
                     break;
 
-                if (val.TokenType == TokenType.QuotedString)
+                if (token.TokenType == TokenType.QuotedString)
                 {
-                    var str = val.StringValue;
+                    var str = token.StringValue;
                     var bytes = shiftJis.GetBytes(str);
 
                     bw.Write((byte)0x88);
@@ -435,37 +435,37 @@ namespace WizardsClimberDecrypt
                     bw.Write((byte)bytes.Length);
                     bw.Write(bytes);
                 }
-                else if (val.TokenType == TokenType.Keyword)
+                else if (token.TokenType == TokenType.Keyword)
                 {
                     // Keywords emit only their opcode. Operands come from the tokens that follow.
-                    bw.Write((byte)val.IntValue);
+                    bw.Write((byte)token.IntValue);
                 }
-                else if (val.TokenType == TokenType.Int)
+                else if (token.TokenType == TokenType.Int)
                 {
                     bw.Write((byte)0x82);
                     // EndianSwap turns the little-endian BinaryWriter output into the big-endian
                     // form that ConvertToText reads.
-                    bw.Write(val.IntValue.EndianSwap());
+                    bw.Write(token.IntValue.EndianSwap());
                 }
-                else if (val.TokenType == TokenType.Byte)
+                else if (token.TokenType == TokenType.Byte)
                 {
-                    bw.Write((byte)val.IntValue);
+                    bw.Write((byte)token.IntValue);
                 }
-                else if (val.TokenType == TokenType.Variable)
+                else if (token.TokenType == TokenType.Variable)
                 {
                     bw.Write((byte)0x22);
                     // High byte first, matching ReadUInt16BigEndian.
-                    bw.Write((byte)(((val.IntValue & 0xFF00) >> 8)));
-                    bw.Write((byte)((val.IntValue & 0xFF)));
+                    bw.Write((byte)(((token.IntValue & 0xFF00) >> 8)));
+                    bw.Write((byte)((token.IntValue & 0xFF)));
                 }
-                else if (val.TokenType == TokenType.Label)
+                else if (token.TokenType == TokenType.Label)
                 {
-                    labels.Add(val.StringValue, (int)ms.Position);
+                    labels.Add(token.StringValue, (int)ms.Position);
                 }
-                else if (val.TokenType == TokenType.LabelReference)
+                else if (token.TokenType == TokenType.LabelReference)
                 {
                     bw.Write((byte)0x92);
-                    labelsToRef.Add((int)ms.Position, val.StringValue);
+                    labelsToRef.Add((int)ms.Position, token.StringValue);
 
                     // Placeholder, patched after all labels are known.
                     bw.Write((int)0);
