@@ -98,7 +98,7 @@ namespace WizardsClimberDecrypt
                 int c = tr.Peek();
                 while(IsWhiteSpace(c))
                 {
-                    c = tr.Read();
+                    tr.Read();
                     c = tr.Peek();
                 }
             }
@@ -115,9 +115,9 @@ namespace WizardsClimberDecrypt
                 if (c == '"')
                 {
                     string text = ReadQuotedString();
-                    // 136 is 0x88, the string operand tag. ConvertToBytes writes the tag itself,
-                    // so this value is informational.
-                    return new Token { IntValue = 136, TokenType = TokenType.QuotedString, StringValue = text };
+                    // 0x88 is the string operand tag. ConvertToBytes writes the tag itself, so this
+                    // value is informational.
+                    return new Token { IntValue = 0x88, TokenType = TokenType.QuotedString, StringValue = text };
                 }
 
                 // The whole word, including '@', is looked up. Names not in the instruction table
@@ -140,7 +140,6 @@ namespace WizardsClimberDecrypt
                 if (c == ':')
                 {
                     string text = ReadUntilWhitespace();
-                    int val = -1;
                     var type = TokenType.Label;
 
                     string name = text.Substring(1);
@@ -150,7 +149,7 @@ namespace WizardsClimberDecrypt
                         name = name.Substring(0, name.Length - 1);
                     }
 
-                    return new Token { StringValue = name, IntValue = val, TokenType = type };
+                    return new Token { StringValue = name, IntValue = -1, TokenType = type };
                 }
 
                 // Goes through IntUtil, so "0x1F", "-5" and "1Fh"-style hex are accepted. Hex
@@ -213,8 +212,8 @@ namespace WizardsClimberDecrypt
             {
                 var sb = new StringBuilder();
                 // Consumes the opening quote.
-                int c = tr.Read();
-                c = tr.Peek();
+                tr.Read();
+                int c = tr.Peek();
 
                 // A quoted string never spans lines. If a line ends before the closing quote, the
                 // final Read below consumes the line break instead.
@@ -248,7 +247,7 @@ namespace WizardsClimberDecrypt
                     c = tr.Peek();
                 }
 
-                c = tr.Read();
+                tr.Read();
 
                 return sb.ToString();
             }
@@ -311,12 +310,10 @@ namespace WizardsClimberDecrypt
                             sb.Append(QuoteString(s));
                             break;
                         case 0x22:
-                            string var = "var" + br.ReadUInt16BigEndian().ToString("X2");
-                            sb.Append(var);
+                            sb.Append("var" + br.ReadUInt16BigEndian().ToString("X2"));
                             break;
                         case 0x82:
-                            int n = br.ReadInt32BigEndian();
-                            sb.Append(n);
+                            sb.Append(br.ReadInt32BigEndian());
                             break;
                         case 0x92:
                             int index = br.ReadInt32BigEndian();
@@ -394,8 +391,7 @@ namespace WizardsClimberDecrypt
                     if (inRightSide)
                         sb.Append(" ");
 
-                    string extra = "\\x" + code.ToString("X2");
-                    sb.Append(extra);
+                    sb.Append("\\x" + code.ToString("X2"));
 
                     inRightSide = true;
                 }
@@ -426,8 +422,7 @@ namespace WizardsClimberDecrypt
 
                 if (token.TokenType == TokenType.QuotedString)
                 {
-                    var str = token.StringValue;
-                    var bytes = shiftJis.GetBytes(str);
+                    var bytes = shiftJis.GetBytes(token.StringValue);
 
                     bw.Write((byte)0x88);
                     // The length prefix is a single byte, so the encoded string must stay within
@@ -468,7 +463,7 @@ namespace WizardsClimberDecrypt
                     labelsToRef.Add((int)ms.Position, token.StringValue);
 
                     // Placeholder, patched after all labels are known.
-                    bw.Write((int)0);
+                    bw.Write(0);
                 }
             }
 
