@@ -19,9 +19,12 @@ namespace WizardsClimberDecrypt
             BinaryReader br = new BinaryReader(ms);
 
             HashSet<int> labels = new HashSet<int>();
+            int forcedCountdown = 0;
 
             while (ms.Position < ms.Length)
             {
+                if (forcedCountdown > 0)
+                    forcedCountdown--;
                 byte code = br.ReadByte();
 
                 if (specials.Contains(code))
@@ -47,6 +50,23 @@ namespace WizardsClimberDecrypt
                             labels.Add(index);
                             break;
                     }
+                }
+                else if (forcedCountdown > 0)
+                {
+                    // Untagged forced operand: 1, 3 or 5 bytes, as in ConvertToText.
+                    if (code >= 0x80 && code != 0x84)
+                        ms.Position += 4;
+                    else if (code >= 0x20)
+                        ms.Position += 2;
+                }
+                else if (instructions.ContainsKey(code))
+                {
+                    // @SET forces 2 operands and @IF/@ELSEIF/@WHILE force 3, as in ConvertToText.
+                    var ins = instructions[code];
+                    if (ins == "@SET")
+                        forcedCountdown = 3;
+                    else if (ins == "@IF" || ins == "@ELSEIF" || ins == "@WHILE")
+                        forcedCountdown = 4;
                 }
             }
 

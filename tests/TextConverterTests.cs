@@ -26,6 +26,9 @@ namespace WizardsClimberDecrypt
             // An integer operand holding 0x92 is not a reference.
             Assert.Equal("@RUN -1845493760 \\x06\n",
                 converter.ConvertToText(new byte[] { 0x2B, 0x82, 0x92, 0x00, 0x00, 0x00, 0x06 }));
+            // Nor is an untagged operand of @IF, so the @GOTO after it keeps its label.
+            Assert.Equal("@IF \\x30 \\x00 \\x92 \\x05 \\x05\n@GOTO :D:\n@CR\n:D\n@EXIT\n",
+                converter.ConvertToText(new byte[] { 0x1A, 0x30, 0x00, 0x92, 0x05, 0x05, 0x15, 0x92, 0x00, 0x00, 0x00, 0x0D, 0x05, 0x78 }));
             // A reference to a label never defined keeps 0.
             Assert.Equal(new byte[] { 0x15, 0x92, 0x00, 0x00, 0x00, 0x00 }, converter.ConvertToBytes("@GOTO :NONE:"));
             Assert.Throws<ArgumentException>(() => converter.ConvertToBytes(":A @CR :A"));
